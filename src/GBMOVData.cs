@@ -35,10 +35,10 @@ namespace WPFExcelReport
         DataTable tbGBMOVEMENT;
                 
         /// <summary>
-        /// Only this constructor builds the ICC_GBMOVSUM table; the other one leaves setGBDATINV
-        /// without it.
+        /// Builds the ICC_GBMOVSUM table; the parameterless constructor runs this one too.
         /// </summary>
-        public GBMOVData()
+        public GBMOVData(Dictionary<string, object> DicGlobalPara)
+            : base(DicGlobalPara)
         {
             BuildTrisList();
 
@@ -66,8 +66,8 @@ namespace WPFExcelReport
             setGBDATINV.Merge(tbGBMOVEMENT);
         }        
 
-        public GBMOVData(Dictionary<string, object> DicGlobalPara)
-            : base(DicGlobalPara)
+        public GBMOVData()
+            : this(null)
         {
         }
 

@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+
+namespace WPFExcelReport
+{
+    /// <summary>Builds the stock movements of a period and writes the yarn stock report.</summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length != 2)
+            {
+                Console.WriteLine("usage: WPFExcelReport <start yyyyMMdd> <end yyyyMMdd>");
+                return 1;
+            }
+            DataTable tbUI = new DataTable();
+            tbUI.Columns.Add("WBSRTDATE");
+            tbUI.Columns.Add("WBENTDATE");
+            DataRow dwUI = tbUI.Rows.Add(args[0], args[1]);
+
+            Dictionary<string, object> dicParamater = new Dictionary<string, object>();
+            dicParamater["Company"] = "ZENVAREL";
+            dicParamater["ExcelFile"] = "ZENVAREL\\ZENVARELInventory.xls";
+            DataSet setResult = new GBMOVData(dicParamater).BuildWBBST(dwUI);
+            DataTable tbGBMOV = setResult.Tables["ICC_GBMOV"];
+            if (tbGBMOV == null)
+            {
+                return 1;
+            }
+            foreach (DataColumn column in tbGBMOV.Columns)
+            {
+                Console.Write(column.ColumnName + "\t");
+            }
+            Console.WriteLine();
+            foreach (DataRow dw in tbGBMOV.Rows)
+            {
+                Console.WriteLine(string.Join("\t", dw.ItemArray));
+            }
+
+            dicParamater["dsSource"] = setResult;
+            GBMOVReport report = new GBMOVReport(dicParamater);
+            report.WriteExcelReport("xls");
+            Console.WriteLine("Report written to " + Path.GetFullPath(report.exAgent.ReportFile));
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,49 @@
+-- Sample database for the Oracle stand-in: the tables the two queries read, with only the
+-- columns they name, and a few rows. Text columns hold GB2312 bytes read as ISO-8859-1, as the
+-- real database returns them; the comments give the Chinese they decode to.
+-- Period 20261201-20261210, closing stock on 20261130. Weights are in grams.
+CREATE TABLE ICC_GLLG (ICCGLMANDANT TEXT, ICCGLDAT INTEGER, ICCGLPARTIE TEXT, ICCGLPARTIEKZ TEXT,
+    ICCGLLB TEXT, ICCGLBSTNET REAL);
+CREATE TABLE GPDAT (GPMANDANT TEXT, GPPARTIE TEXT, GPPARTIEKZ TEXT, GPGART TEXT, GPGVAR TEXT,
+    GPGFARBE TEXT, GPSPPART TEXT, GPFBPART TEXT);
+CREATE TABLE GSDAT (GSMANDANT TEXT, GSART TEXT, GSVAR TEXT, GSGARNBEZ TEXT);
+CREATE TABLE GSCOLOR (GSCMANDANT TEXT, GSCART TEXT, GSCVAR TEXT, GSCFARBE TEXT, GSCBEZ TEXT);
+CREATE TABLE ICC_GABEW (ICCGABMANDANT TEXT, ICCGABDAT INTEGER, ICCGABPARTIE TEXT, ICCGABPARTIEKZ TEXT,
+    ICCGABART TEXT, ICCGABVAR TEXT, ICCGABFARBE TEXT, ICCGABSPPART TEXT, ICCGABFBPART TEXT,
+    ICCGABTYPE TEXT, ICCGABNAME TEXT, ICCGABDES TEXT, ICCGABLB TEXT, ICCGABLP TEXT, ICCGABLBEH TEXT,
+    ICCGABAUFTYP TEXT, ICCGABAUFKRS TEXT, ICCGABAUFLFD TEXT, ICCGABAUFPOS TEXT, ICCGABKG REAL);
+
+-- Lots: 000001 moves and had closing stock, 000002 moves with no closing stock,
+-- 000003 has closing stock and no movement.
+INSERT INTO GPDAT VALUES ('00', '000001', 'K', 'C32S', ' ', 'WHT', 'SP001', 'FB01');
+INSERT INTO GPDAT VALUES ('00', '000002', 'K', 'T150D', 'A', 'BLK', 'SP002', 'FB02');
+INSERT INTO GPDAT VALUES ('00', '000003', 'K', 'C40S', ' ', 'RED', 'SP003', 'FB03');
+
+INSERT INTO GSDAT VALUES ('00', 'C32S', ' ', '¾«ÊáÃÞÉ´32Ö§'); -- 精梳棉纱32支
+INSERT INTO GSDAT VALUES ('00', 'T150D', 'A', 'µÓÂÚ³¤Ë¿150D'); -- 涤纶长丝150D
+INSERT INTO GSDAT VALUES ('00', 'C40S', ' ', '¾«ÊáÃÞÉ´40Ö§'); -- 精梳棉纱40支
+INSERT INTO GSCOLOR VALUES ('00', 'C32S', ' ', 'WHT', '°×É«'); -- 白色
+INSERT INTO GSCOLOR VALUES ('00', 'T150D', 'A', 'BLK', 'ºÚÉ«'); -- 黑色
+INSERT INTO GSCOLOR VALUES ('00', 'C40S', ' ', 'RED', 'ºìÉ«'); -- 红色
+
+-- Closing stock: only locations starting with 1 count, only the day before the period is read.
+INSERT INTO ICC_GLLG VALUES ('00', 20261130, '000001', 'K', '101', 100000);
+INSERT INTO ICC_GLLG VALUES ('00', 20261130, '000001', 'K', '102', 20000);
+INSERT INTO ICC_GLLG VALUES ('00', 20261130, '000001', 'K', '201', 7000);
+INSERT INTO ICC_GLLG VALUES ('00', 20261130, '000003', 'K', '101', 80000);
+INSERT INTO ICC_GLLG VALUES ('00', 20261031, '000003', 'K', '101', 95000);
+
+INSERT INTO ICC_GABEW VALUES ('00', 20261202, '000001', 'K', 'C32S', ' ', 'WHT', 'SP001', 'FB01', 'IN ',
+    '»ª·Ä¹«Ë¾', '²É¹ºÈë¿â', '101', '', '', 'E', 'EK', '000123', '001', 35500); -- 华纺公司, 采购入库
+INSERT INTO ICC_GABEW VALUES ('00', 20261205, '000001', 'K', 'C32S', ' ', 'WHT', 'SP001', 'FB01', 'OUT',
+    '', 'Éú²úÁìÓÃ', '101', '', '', 'K', 'VK', '000045', '002', 10200); -- 生产领用
+INSERT INTO ICC_GABEW VALUES ('00', 20261208, '000001', 'K', 'C32S', ' ', 'WHT', 'SP001', 'FB01', 'ADJ',
+    '', 'ÅÌµãµ÷Õû', '101', '', '', 'K', 'IV', '000007', '001', -300); -- 盘点调整
+INSERT INTO ICC_GABEW VALUES ('00', 20261209, '000001', 'K', 'C32S', ' ', 'WHT', 'SP001', 'FB01', 'OUT',
+    '', '', 'RL', 'A10203', 'B1 ', 'K', 'VK', '000046', '001', 5000);
+INSERT INTO ICC_GABEW VALUES ('00', 20261203, '000002', 'K', 'T150D', 'A', 'BLK', 'SP002', 'FB02', 'IN ',
+    '»ª·Ä¹«Ë¾', '', '101', '', '', 'E', 'EK', '000124', '001', 50000); -- 华纺公司
+INSERT INTO ICC_GABEW VALUES ('00', 20261206, '000002', 'K', 'T150D', 'A', 'BLK', 'SP002', 'FB02', 'OUT',
+    '', '', '102', '', '', 'K', 'VK', '000047', '003', 20000);
+INSERT INTO ICC_GABEW VALUES ('00', 20261215, '000002', 'K', 'T150D', 'A', 'BLK', 'SP002', 'FB02', 'OUT',
+    '', '', '102', '', '', 'K', 'VK', '000048', '001', 1000);
