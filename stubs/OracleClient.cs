@@ -17,6 +17,10 @@ namespace System.Data.OracleClient
         public OracleConnection(string connectionString)
         {
             Sqlite = new SqliteConnection(connectionString);
+            // Registered once; the connection applies them each time it opens.
+            Sqlite.CreateFunction("DECODE", (Func<object[], object>)OracleDataAdapter.Decode, true);
+            Sqlite.CreateFunction("NVL", (object value, object other) => OracleDataAdapter.IsNull(value) ? other : value, true);
+            Sqlite.CreateFunction("TO_NUMBER", (object value) => OracleDataAdapter.ToNumber(value), true);
         }
 
         public OracleCommand CreateCommand()
@@ -58,9 +62,6 @@ namespace System.Data.OracleClient
             connection.Open();
             try
             {
-                connection.CreateFunction("DECODE", (Func<object[], object>)Decode, true);
-                connection.CreateFunction("NVL", (object value, object other) => IsNull(value) ? other : value, true);
-                connection.CreateFunction("TO_NUMBER", (object value) => ToNumber(value), true);
                 command.Sqlite.CommandText = OuterJoins(command.CommandText);
 
                 List<object[]> rows = new List<object[]>();
@@ -125,13 +126,13 @@ namespace System.Data.OracleClient
             return string.Join(" UNION ALL ", branches);
         }
 
-        private static bool IsNull(object value)
+        internal static bool IsNull(object value)
         {
             return value == null || value == DBNull.Value || value as string == "";
         }
 
         /// <summary>DECODE(expr, search, result, ..., default): NULL and '' match each other.</summary>
-        private static object Decode(object[] args)
+        internal static object Decode(object[] args)
         {
             for (int i = 1; i + 1 < args.Length; i += 2)
             {
@@ -143,7 +144,7 @@ namespace System.Data.OracleClient
             return args.Length % 2 == 0 ? args[args.Length - 1] : null;
         }
 
-        private static object ToNumber(object value)
+        internal static object ToNumber(object value)
         {
             if (IsNull(value))
             {
