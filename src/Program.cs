@@ -8,6 +8,24 @@ namespace WPFExcelReport
     /// <summary>Builds the stock movements of a period and writes the yarn stock report.</summary>
     public static class Program
     {
+        /// <summary>The row that the query reads its period from, dates as yyyyMMdd.</summary>
+        public static DataRow Period(string start, string end)
+        {
+            DataTable tbUI = new DataTable();
+            tbUI.Columns.Add("WBSRTDATE");
+            tbUI.Columns.Add("WBENTDATE");
+            return tbUI.Rows.Add(start, end);
+        }
+
+        /// <summary>The parameters shared by the query and the report; the report's source is added once the query ran.</summary>
+        public static Dictionary<string, object> Parameters()
+        {
+            Dictionary<string, object> dicParamater = new Dictionary<string, object>();
+            dicParamater["Company"] = "ZENVAREL";
+            dicParamater["ExcelFile"] = "ZENVAREL\\ZENVARELInventory.xls";
+            return dicParamater;
+        }
+
         public static int Main(string[] args)
         {
             if (args.Length != 2)
@@ -15,15 +33,8 @@ namespace WPFExcelReport
                 Console.WriteLine("usage: WPFExcelReport <start yyyyMMdd> <end yyyyMMdd>");
                 return 1;
             }
-            DataTable tbUI = new DataTable();
-            tbUI.Columns.Add("WBSRTDATE");
-            tbUI.Columns.Add("WBENTDATE");
-            DataRow dwUI = tbUI.Rows.Add(args[0], args[1]);
-
-            Dictionary<string, object> dicParamater = new Dictionary<string, object>();
-            dicParamater["Company"] = "ZENVAREL";
-            dicParamater["ExcelFile"] = "ZENVAREL\\ZENVARELInventory.xls";
-            DataSet setResult = new GBMOVData(dicParamater).BuildWBBST(dwUI);
+            Dictionary<string, object> dicParamater = Parameters();
+            DataSet setResult = new GBMOVData(dicParamater).BuildWBBST(Period(args[0], args[1]));
             DataTable tbGBMOV = setResult.Tables["ICC_GBMOV"];
             if (tbGBMOV == null)
             {

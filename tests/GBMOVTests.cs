@@ -55,19 +55,6 @@ INSERT INTO ICC_GABEW (ICCGABMANDANT, ICCGABDAT, ICCGABPARTIE, ICCGABPARTIEKZ, I
         cmd.ExecuteNonQuery();
     }
 
-    private static DataRow Period(string start, string end)
-    {
-        DataTable tbUI = new DataTable();
-        tbUI.Columns.Add("WBSRTDATE");
-        tbUI.Columns.Add("WBENTDATE");
-        return tbUI.Rows.Add(start, end);
-    }
-
-    private static Dictionary<string, object> Parameters()
-    {
-        return new Dictionary<string, object> { { "Company", "ZENVAREL" }, { "ExcelFile", "ZENVAREL\\ZENVARELInventory.xls" } };
-    }
-
     private static string[] Balances(DataTable tb, string article)
     {
         return tb.Select("ARTICLE = '" + article + "'")
@@ -79,7 +66,7 @@ INSERT INTO ICC_GABEW (ICCGABMANDANT, ICCGABDAT, ICCGABPARTIE, ICCGABPARTIEKZ, I
     {
         UseTestDatabase();
 
-        DataTable tb = new GBMOVData(Parameters()).BuildWBBST(Period("20261201", "20261210")).Tables["ICC_GBMOV"];
+        DataTable tb = new GBMOVData(Program.Parameters()).BuildWBBST(Program.Period("20261201", "20261210")).Tables["ICC_GBMOV"];
 
         Assert.Equal(new[] { "AAA 7.5>7.5" }, Balances(tb, "OLD"));
         Assert.Equal(new[] { "IN  10>12.5", "IN  12.5>14", "OUT 14>13" }, Balances(tb, "TST"));
@@ -93,8 +80,8 @@ INSERT INTO ICC_GABEW (ICCGABMANDANT, ICCGABDAT, ICCGABPARTIE, ICCGABPARTIEKZ, I
         UseTestDatabase();
         Directory.CreateDirectory(Path.Combine(folder, "ZENVAREL"));
         File.Copy(Path.Combine(Root, "Report", "ZENVAREL", "ZENVARELInventory.xls"), Path.Combine(folder, "ZENVAREL", "ZENVARELInventory.xls"));
-        Dictionary<string, object> dicParamater = Parameters();
-        DataSet setResult = new GBMOVData(dicParamater).BuildWBBST(Period("20261201", "20261210"));
+        Dictionary<string, object> dicParamater = Program.Parameters();
+        DataSet setResult = new GBMOVData(dicParamater).BuildWBBST(Program.Period("20261201", "20261210"));
         dicParamater["dsSource"] = setResult;
 
         GBMOVReport report = new GBMOVReport(dicParamater);
@@ -116,9 +103,9 @@ INSERT INTO ICC_GABEW (ICCGABMANDANT, ICCGABDAT, ICCGABPARTIE, ICCGABPARTIEKZ, I
     public void FailedQueriesGiveAnEmptyResult()
     {
         UseTestDatabase(withTables: false);
-        Assert.Empty(new GBMOVData(Parameters()).BuildWBBST(Period("20261201", "20261210")).Tables);
+        Assert.Empty(new GBMOVData(Program.Parameters()).BuildWBBST(Program.Period("20261201", "20261210")).Tables);
 
         UseTestDatabase();
-        Assert.Empty(new GBMOVData(Parameters()).BuildWBBST(Period("2026-12-01", "20261210")).Tables);
+        Assert.Empty(new GBMOVData(Program.Parameters()).BuildWBBST(Program.Period("2026-12-01", "20261210")).Tables);
     }
 }
