@@ -170,7 +170,7 @@ namespace WPFExcelReport
 
         /// <summary>
         /// Loads the closing stock of the day before the period start into the ICC_GBMOVSUM table
-        /// and rebuilds ListGBInventory from it. Returns an empty DataSet if the query fails.
+        /// and rebuilds ListGBInventory from it. A failed query or row copy is logged and thrown.
         /// </summary>
         public DataSet LoadICC_GLLG(DataRow dwABPOS)
         {
@@ -207,6 +207,7 @@ namespace WPFExcelReport
                         "C.GSGARNBEZ,B.GPGFARBE,D.GSCBEZ,B.GPSPPART,B.GPFBPART  ";
                 cmdSql.Parameters.AddWithValue("LASTMONTH", lastmonth);
                 dsICC_GLLG = Connect2Proxy( cmdSql);
+                setGBDATINV.Tables["ICC_GBMOVSUM"].Clear();
                 // UPDATE for Chinese Characters
                 if (dsICC_GLLG.Tables.Count > 0)
                 {
@@ -258,8 +259,7 @@ namespace WPFExcelReport
 
                 }
 
-                // Built from every row in the summary table, so rows from an earlier call on the
-                // same instance are included too.
+                // Built from every row in the summary table, which holds only this call's rows.
                 ListGBInventory = new ArrayList();
 
                 foreach (DataRow dw in tbGBMOVEMENT.Rows)
@@ -281,6 +281,7 @@ namespace WPFExcelReport
             catch (Exception ex)
             {
                 Tracer.Error(ex.StackTrace, ex);
+                throw;
             }
             return setICC_GLLG;
         }
@@ -370,8 +371,8 @@ namespace WPFExcelReport
                     List<DataRow> lstRow = new List<DataRow>();                    
 
                     // Row order matters here: each call to BalanceQty uses the balance left by the
-                    // previous row of the same key.
-                    foreach (DataRow dwICC_GBMOV in tbICC_GBMOV.Rows)
+                    // previous row of the same key, so rows are walked by key and then by date.
+                    foreach (DataRow dwICC_GBMOV in tbICC_GBMOV.Select("", "ARTICLE, GPGFARBE, GPSPPART, GPFBPART, ICCGLDAT, TYPE"))
                     {
                         columnName = "GSGARNBEZ";
                         bytesource = Encoding.GetEncoding("ISO-8859-1").GetBytes(dwICC_GBMOV[columnName].ToString().Trim());
@@ -460,8 +461,8 @@ namespace WPFExcelReport
                 }
 
                 // The row's start weight is the balance carried from the previous row of the same
-                // key, so rows must arrive grouped by key and in date order; the ORDER BY in
-                // GetRawData provides that.
+                // key, so rows must arrive grouped by key and in date order; GetRawData walks them
+                // in that order.
                 dwICC_GBMOV["STARTWEI"] = Math.Round(wbinv.LASTWEI,1);
                 // Running balance rule: end = start + in - out + adj, rounded to one decimal.
                 // Example: start 120.0, IN 35.5, OUT 10.2, ADJ -0.3 gives 145.0, which becomes the

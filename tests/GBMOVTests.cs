@@ -66,12 +66,17 @@ INSERT INTO ICC_GABEW (ICCGABMANDANT, ICCGABDAT, ICCGABPARTIE, ICCGABPARTIEKZ, I
     {
         UseTestDatabase();
 
-        DataTable tb = new GBMOVData(Program.Parameters()).BuildWBBST(Program.Period("20261201", "20261210")).Tables["ICC_GBMOV"];
+        GBMOVData data = new GBMOVData(Program.Parameters());
+        DataTable tb = data.BuildWBBST(Program.Period("20261201", "20261210")).Tables["ICC_GBMOV"];
 
         Assert.Equal(new[] { "AAA 7.5>7.5" }, Balances(tb, "OLD"));
-        Assert.Equal(new[] { "IN  10>12.5", "IN  12.5>14", "OUT 14>13" }, Balances(tb, "TST"));
+        // Rows come by type; balances run by date: IN 2.5 on the 2nd, OUT 1 on the 4th, IN 1.5 on the 6th.
+        Assert.Equal(new[] { "IN  10>12.5", "IN  11.5>13", "OUT 12.5>11.5" }, Balances(tb, "TST"));
         Assert.Equal(new[] { "IN  0>4" }, Balances(tb, "NEW"));
         Assert.Equal("测试纱", tb.Select("ARTICLE = 'TST'")[0]["GSGARNBEZ"]);
+
+        // A later period on the same instance has no closing stock on the 4th, so TST starts from 0.
+        Assert.Equal(new[] { "IN  0>1.5" }, Balances(data.BuildWBBST(Program.Period("20261205", "20261210")).Tables["ICC_GBMOV"], "TST"));
     }
 
     [Fact]
