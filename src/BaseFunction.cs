@@ -23,7 +23,7 @@ namespace WPFExcelReport
             OracleDB = new OracleConnection("Data Source=" + (Environment.GetEnvironmentVariable("GBMOV_DB") ?? "gbmov.db"));
         }
 
-        public BaseFunction(Dictionary<string, object> dicParamater)
+        public BaseFunction(Dictionary<string, object> dicParameter)
             : this()
         {
         }

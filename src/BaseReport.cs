@@ -15,9 +15,9 @@ namespace WPFExcelReport
         {
         }
 
-        public BaseReport(Dictionary<string, object> dicParamater)
+        public BaseReport(Dictionary<string, object> dicParameter)
         {
-            dsSource = (DataSet)dicParamater["dsSource"];
+            dsSource = (DataSet)dicParameter["dsSource"];
         }
 
         /// <summary>Saves the workbook the agent built and closes it.</summary>

@@ -19,11 +19,11 @@ namespace WPFExcelReport
         {
         }
 
-        public GBMOVReport(Dictionary<string, object> dicParamater)
-            : base(dicParamater)
+        public GBMOVReport(Dictionary<string, object> dicParameter)
+            : base(dicParameter)
         {
-            strCompany = dicParamater["Company"].ToString().Trim();
-            strExcelFile = dicParamater["ExcelFile"].ToString().Trim();
+            strCompany = dicParameter["Company"].ToString().Trim();
+            strExcelFile = dicParameter["ExcelFile"].ToString().Trim();
             // The file name from the parameters is replaced by a fixed template.
             strExcelFile = "ZENVAREL\\ZENVARELInventory.xls"; 
             columns.Add("ICCGLDAT");
@@ -48,14 +48,14 @@ namespace WPFExcelReport
         /// Writes one sheet row per movement row starting at row xStart and column yStart, one
         /// column per name, in list order; every value is written as text.
         /// </summary>
-        public void FillInExcelData(ArrayList columns, DataSet setSoruce, int xStart = 2, int yStart = 1)
+        public void FillInExcelData(ArrayList columns, DataSet setSource, int xStart = 2, int yStart = 1)
         {
             try
             {
                 int ini = xStart;
                 int inj = yStart;
 
-                DataTable tbGBMOV = setSoruce.Tables["ICC_GBMOV"];
+                DataTable tbGBMOV = setSource.Tables["ICC_GBMOV"];
                 foreach (DataRow dw in tbGBMOV.Rows)
                 {
                     inj = yStart;

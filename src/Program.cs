@@ -20,10 +20,10 @@ namespace WPFExcelReport
         /// <summary>The parameters shared by the query and the report; the report's source is added once the query ran.</summary>
         public static Dictionary<string, object> Parameters()
         {
-            Dictionary<string, object> dicParamater = new Dictionary<string, object>();
-            dicParamater["Company"] = "ZENVAREL";
-            dicParamater["ExcelFile"] = "ZENVAREL\\ZENVARELInventory.xls";
-            return dicParamater;
+            Dictionary<string, object> dicParameter = new Dictionary<string, object>();
+            dicParameter["Company"] = "ZENVAREL";
+            dicParameter["ExcelFile"] = "ZENVAREL\\ZENVARELInventory.xls";
+            return dicParameter;
         }
 
         public static int Main(string[] args)
@@ -33,8 +33,8 @@ namespace WPFExcelReport
                 Console.WriteLine("usage: WPFExcelReport <start yyyyMMdd> <end yyyyMMdd>");
                 return 1;
             }
-            Dictionary<string, object> dicParamater = Parameters();
-            DataSet setResult = new GBMOVData(dicParamater).BuildWBBST(Period(args[0], args[1]));
+            Dictionary<string, object> dicParameter = Parameters();
+            DataSet setResult = new GBMOVData(dicParameter).BuildWBBST(Period(args[0], args[1]));
             DataTable tbGBMOV = setResult.Tables["ICC_GBMOV"];
             if (tbGBMOV == null)
             {
@@ -50,8 +50,8 @@ namespace WPFExcelReport
                 Console.WriteLine(string.Join("\t", dw.ItemArray));
             }
 
-            dicParamater["dsSource"] = setResult;
-            GBMOVReport report = new GBMOVReport(dicParamater);
+            dicParameter["dsSource"] = setResult;
+            GBMOVReport report = new GBMOVReport(dicParameter);
             report.WriteExcelReport("xls");
             Console.WriteLine("Report written to " + Path.GetFullPath(report.exAgent.ReportFile));
             return 0;

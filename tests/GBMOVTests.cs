@@ -85,11 +85,11 @@ INSERT INTO ICC_GABEW (ICCGABMANDANT, ICCGABDAT, ICCGABPARTIE, ICCGABPARTIEKZ, I
         UseTestDatabase();
         Directory.CreateDirectory(Path.Combine(folder, "ZENVAREL"));
         File.Copy(Path.Combine(Root, "Report", "ZENVAREL", "ZENVARELInventory.xls"), Path.Combine(folder, "ZENVAREL", "ZENVARELInventory.xls"));
-        Dictionary<string, object> dicParamater = Program.Parameters();
-        DataSet setResult = new GBMOVData(dicParamater).BuildWBBST(Program.Period("20261201", "20261210"));
-        dicParamater["dsSource"] = setResult;
+        Dictionary<string, object> dicParameter = Program.Parameters();
+        DataSet setResult = new GBMOVData(dicParameter).BuildWBBST(Program.Period("20261201", "20261210"));
+        dicParameter["dsSource"] = setResult;
 
-        GBMOVReport report = new GBMOVReport(dicParamater);
+        GBMOVReport report = new GBMOVReport(dicParameter);
         report.WriteExcelReport("xls");
 
         Assert.StartsWith(Path.Combine(folder, "Warehouse", "纱线进销存报表"), report.exAgent.ReportFile);
