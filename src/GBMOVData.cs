@@ -176,12 +176,8 @@ namespace WPFExcelReport
         {
             DataSet setICC_GLLG = new DataSet();
             DataSet dsICC_GLLG = new DataSet();
-            DataSet dsWGKUM = new DataSet();
-            DataSet dsWGLG = new DataSet();
             DataTable tbICC_GLLG = null;
-            string[,] aaE;
             string UPDDate = dwABPOS["WBSRTDATE"].ToString().Trim();
-            string strWBENTDATE = dwABPOS["WBENTDATE"].ToString().Trim();
             string lastmonth = GetDateAddDays(UPDDate, -1);
             try
             {
@@ -222,7 +218,6 @@ namespace WPFExcelReport
                     byte[] bytesource;
                     string strret;
                     DataRow dw = null;
-                    List<DataRow> lstRow = new List<DataRow>();
                     ListGBMOVEMENT = new List<GBMOVEMENT>();
                     tbGBMOVEMENT = setGBDATINV.Tables["ICC_GBMOVSUM"];
 
@@ -295,10 +290,7 @@ namespace WPFExcelReport
         {
             DataSet setRawData = new DataSet();
             DataSet dsICC_GBMOV = new DataSet();
-            DataSet dsWGKUM = new DataSet();
-            DataSet dsWGLG = new DataSet();
             DataTable tbICC_GBMOV = null;
-            string[,] aaE;
             string UPDDate = dwABPOS["WBSRTDATE"].ToString().Trim();
             string strWBENTDATE = dwABPOS["WBENTDATE"].ToString().Trim();
             // Closing stock is stored under the day before the period start date; the date format
@@ -368,7 +360,6 @@ namespace WPFExcelReport
                     byte[] bytesource;
                     string strret;
                     string columnName = "";
-                    List<DataRow> lstRow = new List<DataRow>();                    
 
                     // Row order matters here: each call to BalanceQty uses the balance left by the
                     // previous row of the same key, so rows are walked by key and then by date.
@@ -434,7 +425,6 @@ namespace WPFExcelReport
                 double INWEI = Math.Round(Convert.ToDouble(dwICC_GBMOV["INWEI"].ToString()), 1);
                 double OUTWEI = Math.Round(Convert.ToDouble(dwICC_GBMOV["OUTWEI"].ToString()), 1);
                 double ADJWEI = Math.Round(Convert.ToDouble(dwICC_GBMOV["ADJWEI"].ToString()), 1);
-                double ENDWEI = 0;
 
                 GBInventory wbinv = null;
 
@@ -482,8 +472,6 @@ namespace WPFExcelReport
         /// </summary>
         public DataSet BuildWBBST(DataRow dwUI)
         {
-            string expMsg = "查询完成";
-
             DataSet dsrtn = new DataSet();
             DataSet setBase = new DataSet();
 

@@ -77,7 +77,6 @@ namespace WPFExcelReport
 
         public override void WriteExcelReport(string fileType)
         {
-            string day = "";
             string reportName = "";
             string filename = "GBMOV";
 
