@@ -33,12 +33,4 @@ namespace WPFExcelReport
             LABEL = label;
         }
     }
-
-    public class GBMOVEMENT
-    {
-    }
-
-    public class WGSummary
-    {
-    }
 }

@@ -16,22 +16,14 @@ namespace WPFExcelReport
     public class GBMOVData : BaseFunction
     {
         private ArrayList ListTris = new ArrayList();
-        private string fileGBDATINV = @"C:\intex.w\Report\Warehouse\GBDATINV.xml";
         private DataSet setGBDATINV = new DataSet();
 
         public bool flagstartmtr = false;
         public bool flagRegenerateLastMonthData = false;
         private string TrisInclude = "";
-        private string InvDate;
-        private string LASTINVDATE;
         private ArrayList ListGBInventory;
-
-        private DataTable tbGBDATINV;
-        private List<GBMOVEMENT> ListGBMOVEMENT;
-        private List<WGSummary> ListWGSummary;
                 
         public int ThreadCount;
-        string OrderNum;
         DataTable tbGBMOVEMENT;
                 
         /// <summary>
@@ -218,7 +210,6 @@ namespace WPFExcelReport
                     byte[] bytesource;
                     string strret;
                     DataRow dw = null;
-                    ListGBMOVEMENT = new List<GBMOVEMENT>();
                     tbGBMOVEMENT = setGBDATINV.Tables["ICC_GBMOVSUM"];
 
                     foreach (DataRow dwICC_GLLG in tbICC_GLLG.Rows)
@@ -483,7 +474,6 @@ namespace WPFExcelReport
 
                 // Must run before GetRawData, which reads ListGBInventory.
                 LoadICC_GLLG(dwUI);
-                tbGBDATINV = setGBDATINV.Tables["ICC_GBMOVSUM"];
 
                 EventDispatcher.Instance.RaiseStatus("装载出入库记录", StatusEventType.Waiting);
 

@@ -11,9 +11,6 @@ namespace WPFExcelReport
     {
         string strCompany = "ZENVAREL";
         string strExcelFile = "";
-        string sheetName = "";
-        string Standard="GBMOV";
-        string filePath = @"C:\intex.w\Report\ZENVAREL\ZENVARELPlanningReport.xls";
 
         public GBMOVReport()
         {
